@@ -19,7 +19,7 @@ namespace Zentenor.ExLib.WebControl
 	}
 
 	[Designer("Zentenor.ExLib.WebControl.exDatePickerDesign")]
-	public class exDatePicker : WebControl
+	public class exDatePicker : System.Web.UI.WebControls.WebControl
 	{
 		protected string _strControlName;
 
