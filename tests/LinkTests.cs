@@ -144,3 +144,53 @@ public class OracleLinkTests : LinkTests
 		Assert.Contains("no such table: TNone", obj.Query("select * from TNone", ref dv));
 	}
 }
+
+public class SqlServerLinkTests : LinkTests
+{
+	Stubs.TdsServer _Server;
+
+	public SqlServerLinkTests()
+	{
+		_Server = new Stubs.TdsServer(_strFile, 0);
+		_Server.Start();
+	}
+
+	public override void Dispose() { _Server.Stop(); base.Dispose(); }
+	protected override exDatabase Link() { return new exSQLServer("127.0.0.1," + _Server.Port, "WebShop", "sa", "secret"); }
+	protected override string BlobType { get { return "image"; } }
+
+	[Fact]
+	public void ConnectsByPartsOrByStringAndReportsFailures()
+	{
+		exSQLServer link = new exSQLServer("Data Source=127.0.0.1," + _Server.Port + ";Initial Catalog=WebShop;User ID=sa;Password=secret");
+		Assert.Equal("", link.Open());
+		Assert.Equal("", link.Close());
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		int iPort = ((IPEndPoint)free.LocalEndpoint).Port;
+		free.Stop();
+		Assert.StartsWith("Index #0\nMessage: ", new exSQLServer("127.0.0.1," + iPort, "WebShop", "sa", "secret", "Connect Timeout=2").Open());
+	}
+
+	[Fact]
+	public void QueryOpensTheLinkAndTransactionsCanBeShared()
+	{
+		exSQLServer link = (exSQLServer)Link();
+		Assert.Null(link.getTransaction());
+		Assert.Equal("数据库连接未打开", link.setTransaction(null));
+		DataView dv = new DataView();
+		Assert.Equal("", link.Query("select 'x' as name", ref dv));
+		Assert.Equal("x", exDataView.CellValue(ref dv, 0, "name"));
+
+		Assert.Equal("", link.Execute("create table TItem (id int)"));
+		System.Data.SqlClient.SqlTransaction transaction = link.getTransaction();
+		Assert.Same(transaction, link.getTransaction());
+		Assert.Equal("", link.Execute("insert into TItem (id) values (1)"));
+		Assert.Equal("", link.setTransaction(null));
+		transaction.Rollback();
+		Assert.Equal("", link.Query("select * from TItem", ref dv));
+		Assert.Equal(0, dv.Count);
+		Assert.Equal("'2024-02-29 13:45:00'", link.ConvertDateTime("2024-02-29 13:45"));
+		Assert.Contains("no such table: TNone", link.Execute("delete TNone where [id]=1"));
+	}
+}
