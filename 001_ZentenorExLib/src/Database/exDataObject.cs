@@ -151,6 +151,7 @@ namespace Zentenor.ExLib.Database
 		/// <returns></returns>
 		protected string exInsert(string strTable, ref Hashtable hashColumns)
 		{
+			if (_Database == null) return _strError = "没有设置数据库对象";
 			string strColumns = "";
 			string strValues = "";
 
@@ -179,6 +180,7 @@ namespace Zentenor.ExLib.Database
 		/// <returns></returns>
 		protected string exUpdate(string strTable, ref Hashtable hashUpdate, ref Hashtable hashWhere)
 		{
+			if (_Database == null) return _strError = "没有设置数据库对象";
 			string strSQL = "update " + strTable + " set ";
 			string strSet = "";
 
@@ -215,6 +217,7 @@ namespace Zentenor.ExLib.Database
 		/// <returns></returns>
 		protected string exDelete(string strTable, ref Hashtable hashWhere)
 		{
+			if (_Database == null) return _strError = "没有设置数据库对象";
 			string strSQL;
 
 			if (hashWhere != null && hashWhere.Count > 0)
@@ -248,6 +251,7 @@ namespace Zentenor.ExLib.Database
 		/// <returns></returns>
 		protected string exSelect(string strTable, ref DataView dvList, ref Hashtable hashSelect, ref Hashtable hashWhere)
 		{
+			if (_Database == null) return _strError = "没有设置数据库对象";
 			string strSQL;
 			string strSet = "";
 

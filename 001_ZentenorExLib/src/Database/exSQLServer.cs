@@ -212,6 +212,7 @@ namespace Zentenor.ExLib.Database
 				objSQLDataAdapter.Fill(objDataSet);
 				dvPageult = new DataView(objDataSet.Tables[0]);
 			}
+			catch(InvalidOperationException ex) { return _strError = ex.Message; }
 			catch(SqlException ex)
 			{
 				for(int i=0; i<ex.Errors.Count; i++)
