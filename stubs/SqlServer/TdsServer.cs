@@ -65,6 +65,7 @@ namespace Stubs
 			private static readonly byte[] Collation = {0x09, 0x04, 0xD0, 0x00, 0x34};
 
 			private TcpClient _Client;
+			private string _strFile;
 			private Stream _Stream;
 			private SqliteConnection _Db;
 			private SqliteTransaction _Transaction;
@@ -75,14 +76,15 @@ namespace Stubs
 			public Session(TcpClient client, string strFile)
 			{
 				_Client = client;
-				_Stream = client.GetStream();
-				_Db = SqliteEngine.Open(strFile);
+				_strFile = strFile;
 			}
 
 			public void Serve()
 			{
 				try
 				{
+					_Stream = _Client.GetStream();
+					_Db = SqliteEngine.Open(_strFile);
 					byte status;
 					byte[] payload;
 					byte type;
@@ -105,10 +107,13 @@ namespace Stubs
 						_iPacketSize = _iNewPacketSize;
 					}
 				}
-				catch(IOException) {}
+				catch(Exception ex)
+				{
+					Console.Error.WriteLine("connection closed: " + ex.Message);
+				}
 				finally
 				{
-					_Db.Close();
+					if(_Db != null) _Db.Close();
 					_Client.Close();
 				}
 			}
@@ -241,23 +246,12 @@ namespace Stubs
 				byte type = payload[pos++];
 				switch(type)
 				{
-					case 0x26:
-						int iLength = payload[pos + 1];
-						pos += 2 + iLength;
-						if(iLength == 0) return DBNull.Value;
-						byte[] number = new byte[8];
-						Buffer.BlockCopy(payload, pos - iLength, number, 0, iLength);
-						return BitConverter.ToInt64(number, 0);
 					case 0xE7:
 					case 0xEF:
-					case 0xA7:
-					case 0xAF:
-						bool bUnicode = type == 0xE7 || type == 0xEF;
 						int iMax = BitConverter.ToUInt16(payload, pos);
 						pos += 2 + 5;
 						byte[] text = Bytes(payload, ref pos, iMax);
-						if(text == null) return DBNull.Value;
-						return bUnicode ? Encoding.Unicode.GetString(text) : Encoding.GetEncoding(1252).GetString(text);
+						return text == null ? (object)DBNull.Value : Encoding.Unicode.GetString(text);
 					case 0xA5:
 					case 0xAD:
 						iMax = BitConverter.ToUInt16(payload, pos);
@@ -309,7 +303,6 @@ namespace Stubs
 							}
 							else
 							{
-								while(reader.NextResult()) {}
 								Done(w, doneToken, 0x10, 0, reader.RecordsAffected);
 							}
 						}
