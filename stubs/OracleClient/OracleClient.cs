@@ -6,6 +6,7 @@ namespace System.Data.OracleClient
 	using System.Collections.Generic;
 	using System.Data.Common;
 	using System.Globalization;
+	using System.Text.RegularExpressions;
 	using Mono.Data.Sqlite;
 	using Stubs;
 
@@ -29,27 +30,10 @@ namespace System.Data.OracleClient
 		}
 	}
 
-	// TO_DATE('2024-01-02 13:45:00', 'YYYY-MM-DD HH24:MI:SS') gives the date as SQLite keeps it
-	[SqliteFunction(Name = "TO_DATE", Arguments = 2, FuncType = FunctionType.Scalar)]
-	public class ToDateFunction : SqliteFunction
-	{
-		public override object Invoke(object[] args)
-		{
-			string strFormat = args[1].ToString().ToUpperInvariant().Replace("HH24", "HH").Replace("MI", "mm")
-				.Replace("YYYY", "yyyy").Replace("DD", "dd").Replace("SS", "ss");
-			return DateTime.ParseExact(args[0].ToString().Trim(), strFormat, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
-		}
-	}
-
 	public sealed class OracleConnection
 	{
 		private string _strConnectionString = "";
 		internal SqliteConnection _Sqlite;
-
-		static OracleConnection()
-		{
-			SqliteFunction.RegisterFunction(typeof(ToDateFunction));
-		}
 
 		public string ConnectionString
 		{
@@ -156,9 +140,23 @@ namespace System.Data.OracleClient
 			get {return _Parameters;}
 		}
 
+		// TO_DATE('2024-01-02 13:45:00', 'YYYY-MM-DD HH24:MI:SS') becomes the date as SQLite keeps it
+		private static string ToDate(Match match)
+		{
+			string strFormat = match.Groups[2].Value.ToUpperInvariant().Replace("HH24", "HH").Replace("MI", "mm")
+				.Replace("YYYY", "yyyy").Replace("DD", "dd").Replace("SS", "ss");
+			DateTime dt;
+			if(!DateTime.TryParseExact(match.Groups[1].Value.Trim(), strFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
+			{
+				throw new OracleException(1861, "ORA-01861: literal does not match format string");
+			}
+			return "'" + dt.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+		}
+
 		internal T Run<T>(Func<SqliteCommand, T> run)
 		{
-			using(SqliteCommand cmd = new SqliteCommand(SqliteEngine.Translate(_strText), _Connection._Sqlite))
+			string strSQL = Regex.Replace(_strText, @"TO_DATE\(\s*'([^']*)'\s*,\s*'([^']*)'\s*\)", ToDate, RegexOptions.IgnoreCase);
+			using(SqliteCommand cmd = new SqliteCommand(SqliteEngine.Translate(strSQL), _Connection._Sqlite))
 			{
 				if(_Transaction != null) cmd.Transaction = _Transaction._Sqlite;
 				foreach(OracleParameter param in _Parameters._List)
