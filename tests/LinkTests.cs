@@ -63,8 +63,9 @@ public abstract class LinkTests : IDisposable
 		Assert.Equal("'O''Brien'", obj.ConvertString("O'Brien"));
 		Assert.Equal("null", obj.ConvertString(null));
 		Assert.Equal(".5", obj.ConvertDecimal(".5"));
+		Assert.Equal("-2.5", obj.ConvertDecimal("-2.5"));
 		Assert.Equal("null", obj.ConvertDecimal("1,5"));
-		Assert.Equal("null", obj.ConvertInteger("-1"));
+		Assert.Equal("-1", obj.ConvertInteger("-1"));
 		Assert.Equal("null", obj.ConvertDate("not a date"));
 		Assert.Equal("", obj.Insert(new Hashtable {{"id", obj.ConvertInteger(7)}, {"name", obj.ConvertString("O'Brien")}, {"born", obj.ConvertDate("2024-02-29")}}));
 
@@ -83,12 +84,14 @@ public abstract class LinkTests : IDisposable
 		Assert.Equal("", obj.Execute("insert into TPic (id) values (2)"));
 		byte[] image = new byte[10000];
 		new Random(1).NextBytes(image);
-		Hashtable where = new Hashtable {{"id", "2"}};
+		Hashtable where = null;
+		Assert.Equal("", obj.getDatabase().UpdateImage("TPic", ref where, "pic", new byte[] {1, 2}));
+		where = new Hashtable {{"id", "2"}};
 		Assert.Equal("", obj.getDatabase().UpdateImage("TPic", ref where, "pic", image));
 
 		DataView dv = new DataView();
 		Assert.Equal("", obj.Query("select id, pic from TPic order by id", ref dv));
-		Assert.Equal(DBNull.Value, dv[0]["pic"]);
+		Assert.Equal(new byte[] {1, 2}, (byte[])dv[0]["pic"]);
 		Assert.Equal(image, (byte[])dv[1]["pic"]);
 	}
 
@@ -125,6 +128,10 @@ public class OracleLinkTests : LinkTests
 		Assert.Equal("", new TableObject(new exOracle(_strFile, "scott", "tiger", "Pooling=false")).OpenDatabase());
 		TableObject obj = new TableObject(new exOracle("Data Source=" + _strFile + ";User ID=scott;Password=tiger"));
 		Assert.Equal("数据库连接尚未打开", obj.Execute("create table T (id int)"));
+		DataView dv = new DataView();
+		Assert.Equal("数据库连接尚未打开", obj.Query("select 1", ref dv));
+		Hashtable where = null;
+		Assert.Equal("数据库连接尚未打开", obj.getDatabase().UpdateImage("T", ref where, "pic", new byte[1]));
 		Assert.Equal("", obj.OpenDatabase());
 		Assert.Equal("", obj.CloseDatabase());
 		Assert.Equal("数据库连接参数没有定义", new exOracle("").Open());
@@ -169,7 +176,9 @@ public class SqlServerLinkTests : LinkTests
 		free.Start();
 		int iPort = ((IPEndPoint)free.LocalEndpoint).Port;
 		free.Stop();
-		Assert.StartsWith("Index #0\nMessage: ", new exSQLServer("127.0.0.1," + iPort, "WebShop", "sa", "secret", "Connect Timeout=2").Open());
+		exSQLServer down = new exSQLServer("127.0.0.1," + iPort, "WebShop", "sa", "secret", "Connect Timeout=2");
+		Assert.StartsWith("Index #0\nMessage: ", down.Open());
+		Assert.StartsWith("Index #0\nMessage: ", down.Execute("create table T (id int)"));
 	}
 
 	[Fact]

@@ -164,7 +164,7 @@ namespace Zentenor.ExLib.Database
 		{
 			if(_OracleConnection.State == ConnectionState.Closed)
 			{
-				return _strError = "";
+				return _strError = "数据库连接尚未打开";
 			}
 
 			OracleCommand objOracleCommand;
@@ -251,7 +251,7 @@ namespace Zentenor.ExLib.Database
 			}
 			else
 			{
-				if(!Regex.IsMatch(param, @"^(([0-9]+[.][0-9]*)|([.][0-9]+)|([0-9]+))$"))
+				if(!Regex.IsMatch(param, @"^-?(([0-9]+[.][0-9]*)|([.][0-9]+)|([0-9]+))$"))
 				{
 					param = "null";
 				}
@@ -262,7 +262,7 @@ namespace Zentenor.ExLib.Database
 
 		public override string ConvertDecimal(float param)
 		{
-			return param.ToString();
+			return param.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public override string ConvertInteger(string param)
@@ -273,7 +273,7 @@ namespace Zentenor.ExLib.Database
 			}
 			else
 			{
-                if (!Regex.IsMatch(param, @"^[0-9]+$"))
+                if (!Regex.IsMatch(param, @"^-?[0-9]+$"))
 				{
 					param = "null";
 				}
@@ -327,13 +327,13 @@ namespace Zentenor.ExLib.Database
 		{
 			if(_OracleConnection.State == ConnectionState.Closed)
 			{
-				return _strError = "";
+				return _strError = "数据库连接尚未打开";
 			}
 
 			string strCommand = "update " + strTable
 				+ " set " + IDLeft + strColumn + IDRight + " = :IMGVALUE";
 
-			IDictionaryEnumerator enumerator = hashWhere.GetEnumerator();
+			IDictionaryEnumerator enumerator;
 			if(hashWhere != null && hashWhere.Count > 0)
 			{
 				string strLogicString = "";

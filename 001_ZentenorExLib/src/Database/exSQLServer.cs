@@ -63,6 +63,7 @@ namespace Zentenor.ExLib.Database
 			}
 			catch(SqlException ex)
 			{
+				_strError = "";
 				for(int i=0; i<ex.Errors.Count; i++)
 				{
 					_strError += "Index #" + i + "\n"
@@ -91,6 +92,7 @@ namespace Zentenor.ExLib.Database
 			}
 			catch(SqlException ex)
 			{
+				_strError = "";
 				for(int i=0; i<ex.Errors.Count; i++)
 				{
 					_strError += "Index #" + i + "\n"
@@ -193,7 +195,7 @@ namespace Zentenor.ExLib.Database
 
 		public override string Query(string strSQL, ref DataView dvPageult)
 		{
-			if(_SQLConnection.State == ConnectionState.Closed) Open();
+			if(_SQLConnection.State == ConnectionState.Closed && Open() != "") return _strError;
 
 			SqlCommand objSQLCommand;
 			if(_SQLTransaction == null)
@@ -215,6 +217,7 @@ namespace Zentenor.ExLib.Database
 			catch(InvalidOperationException ex) { return _strError = ex.Message; }
 			catch(SqlException ex)
 			{
+				_strError = "";
 				for(int i=0; i<ex.Errors.Count; i++)
 				{
 					_strError += "Index #" + i + "\n"
@@ -232,7 +235,7 @@ namespace Zentenor.ExLib.Database
 
 		public override string Execute(string strCommand)
 		{
-			if(_SQLConnection.State == ConnectionState.Closed) Open();
+			if(_SQLConnection.State == ConnectionState.Closed && Open() != "") return _strError;
 
 			SqlCommand objSQLCommand;
 			if(_SQLTransaction == null)
@@ -249,6 +252,7 @@ namespace Zentenor.ExLib.Database
 			}
 			catch(SqlException ex)
 			{
+				_strError = "";
 				for(int i=0; i<ex.Errors.Count; i++)
 				{
 					_strError += "Index #" + i + "\n"
@@ -286,7 +290,7 @@ namespace Zentenor.ExLib.Database
 			}
 			else
 			{
-				if(!Regex.IsMatch(param, @"^(([0-9]+[.][0-9]*)|([.][0-9]+)|([0-9]+))$"))
+				if(!Regex.IsMatch(param, @"^-?(([0-9]+[.][0-9]*)|([.][0-9]+)|([0-9]+))$"))
 				{
 					param = "null";
 				}
@@ -297,7 +301,7 @@ namespace Zentenor.ExLib.Database
 
 		public override string ConvertDecimal(float param)
 		{
-			return param.ToString();
+			return param.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public override string ConvertInteger(string param)
@@ -308,7 +312,7 @@ namespace Zentenor.ExLib.Database
 			}
 			else
 			{
-				if(!Regex.IsMatch(param, @"^[0-9]+$"))
+				if(!Regex.IsMatch(param, @"^-?[0-9]+$"))
 				{
 					param = "null";
 				}
@@ -360,12 +364,12 @@ namespace Zentenor.ExLib.Database
 
 		public override string UpdateImage(string strTable, ref Hashtable hashWhere, string strColumn, byte[] byteFile)
 		{
-			if(_SQLConnection.State == ConnectionState.Closed) Open();
+			if(_SQLConnection.State == ConnectionState.Closed && Open() != "") return _strError;
 
 			string strCommand = "update " + strTable
 				+ " set " + IDLeft + strColumn + IDRight + " = @IMGVALUE";
 
-			IDictionaryEnumerator enumerator = hashWhere.GetEnumerator();
+			IDictionaryEnumerator enumerator;
 			if(hashWhere != null && hashWhere.Count > 0)
 			{
 				string strLogicString = "";
@@ -396,6 +400,7 @@ namespace Zentenor.ExLib.Database
 			}
 			catch(SqlException ex)
 			{
+				_strError = "";
 				for(int i=0; i<ex.Errors.Count; i++)
 				{
 					_strError += "Index #" + i + "\n"
