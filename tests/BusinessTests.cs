@@ -152,6 +152,8 @@ public class BusinessTests : IDisposable
 		DataView dv = new DataView();
 		Assert.Equal("", roleUsers.getUserByRole("2", ref dv));
 		Assert.Equal(2, dv.Count);
+		Assert.Equal("", roleUsers.getUserByRole("1", ref dv));
+		Assert.Equal(0, dv.Count);
 		Assert.Equal("", roleUsers.Delete("1001", "2"));
 		Assert.Equal("", roleUsers.getRecord("2", "1001"));
 		Assert.Equal("2", roleUsers.getRecord("2", "1002"));

@@ -37,12 +37,12 @@ namespace WebShop.Business.SysDataObject
         }
         public void getFilterRecordByPageName(string strPageName, ref DataView dvList, string strFilter)
         {
-            this.getRecordbyPageName(strPageName, ref dvList);
+            if(this.getRecordbyPageName(strPageName, ref dvList) != "") return;
             dvList.RowFilter = strFilter;
         }
         public void getFilterRecordByPageID(string strPageID, ref DataView dvList, string strFilter)
         {
-            this.getRecordbyPageID(strPageID, ref dvList);
+            if(this.getRecordbyPageID(strPageID, ref dvList) != "") return;
             dvList.RowFilter = strFilter;
         }
         /// <summary>

@@ -18,7 +18,7 @@ namespace WebShop.Business.SysDataObject
         public string getUserByRole(string strRoleID, ref DataView dvList)
         {
             string strSql = string.Empty;
-            strSql = strSql + "select userid from " + _strTableName;
+            strSql = strSql + "select userid from " + _strTableName + " where roleid=" + ConvertString(strRoleID);
             return Query(strSql,ref dvList);
         }
 
