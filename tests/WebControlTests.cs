@@ -33,7 +33,7 @@ public class WebControlTests
 		grid.CurrentPageIndex = 2;
 		grid.exDataBind(ref dv);
 		Assert.Equal(2, grid.CurrentPageIndex);
-		Assert.Equal("共 1 条数据记录", grid.exCountDescript());
+		Assert.Equal("共 5 条数据记录", grid.exCountDescript());
 
 		dv = Rows(3);
 		grid.exDataBind(ref dv);
@@ -43,7 +43,7 @@ public class WebControlTests
 		dv = Rows(0);
 		grid.exDataBind(ref dv);
 		Assert.Equal("没有数据记录", grid.exCountDescript());
-		Assert.Equal("<A HREF='edit.aspx?id=1'><IMG ALT=编辑 SRC=edit.gif></A>", grid.exIconURL("编辑", "edit.gif", "edit.aspx?id=1"));
+		Assert.Equal("<A HREF='edit.aspx?id=1'><IMG ALT='编辑' SRC='edit.gif'></A>", grid.exIconURL("编辑", "edit.gif", "edit.aspx?id=1"));
 	}
 
 	class DatePicker : exDatePicker

@@ -54,6 +54,7 @@ namespace Zentenor.ExLib.WebControl
 			// 必须显式分配，以确保SaveViewState正确地保存私有内容
 			object[] all = new object[2];
 			all[0] = _strControlName;
+			all[1] = base.SaveViewState();
 
 			return all;		//一次性保存控件的属性
 		}
@@ -64,6 +65,7 @@ namespace Zentenor.ExLib.WebControl
 		{
 			object[] all = (object[])savedState;
 			_strControlName = (string)all[0];
+			base.LoadViewState(all[1]);
 		}
 	}
 }

@@ -41,14 +41,14 @@ namespace Zentenor.ExLib.WebControl
 
 		public string exCountDescript()
 		{
-			if(Items.Count > 0) return "共 " + Items.Count + " 条数据记录";
+			if(Items.Count > 0) return "共 " + (DataSource is DataView ? ((DataView)DataSource).Count : Items.Count) + " 条数据记录";
 
 			return "没有数据记录";
 		}
 
 		public string exIconURL(string strALT, string strIcon, string strURL)
 		{
-			return "<A HREF='" + strURL + "'><IMG ALT=" + strALT + " SRC=" + strIcon + "></A>";
+			return "<A HREF='" + strURL + "'><IMG ALT='" + strALT + "' SRC='" + strIcon + "'></A>";
 		}
 	}
 }
