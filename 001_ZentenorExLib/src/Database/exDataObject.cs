@@ -117,17 +117,17 @@ namespace Zentenor.ExLib.Database
 		}
 
 		/// <summary>
-		/// 查询数据库记录集，如果成功，则dvPageult中存放查询结果，返回""，否则，返回错误信息
+		/// 查询数据库记录集，如果成功，则dvResult中存放查询结果，返回""，否则，返回错误信息
 		/// </summary>
 		/// <param name="strSQL"></param>
-		/// <param name="dvPageult"></param>
+		/// <param name="dvResult"></param>
 		/// <returns></returns>
-		public string Query(string strSQL, ref DataView dvPageult)
+		public string Query(string strSQL, ref DataView dvResult)
 		{
 			if (_Database == null)
 				return _strError = "没有设置数据库对象";
 			else
-				return _strError = _Database.Query(strSQL, ref dvPageult);
+				return _strError = _Database.Query(strSQL, ref dvResult);
 		}
 
 		/// <summary>

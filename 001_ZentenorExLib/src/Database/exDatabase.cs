@@ -37,7 +37,7 @@ namespace Zentenor.ExLib.Database
 
 		public abstract string RollbackTrans();
 
-		public abstract string Query(string strSQL, ref DataView dvPageult);
+		public abstract string Query(string strSQL, ref DataView dvResult);
 
 		public abstract string Execute(string strCommand);
 

@@ -160,7 +160,7 @@ namespace Zentenor.ExLib.Database
 			return _strError = "";
 		}
 
-		public override string Query(string strSQL, ref DataView dvPageult)
+		public override string Query(string strSQL, ref DataView dvResult)
 		{
 			if(_OracleConnection.State == ConnectionState.Closed)
 			{
@@ -182,7 +182,7 @@ namespace Zentenor.ExLib.Database
 			try
 			{
 				objOracleDataAdapter.Fill(objDataSet);
-				dvPageult = new DataView(objDataSet.Tables[0]);
+				dvResult = new DataView(objDataSet.Tables[0]);
 			}
 			catch(OracleException ex)
 			{

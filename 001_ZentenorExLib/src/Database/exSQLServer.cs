@@ -193,7 +193,7 @@ namespace Zentenor.ExLib.Database
 			return _strError = "";
 		}
 
-		public override string Query(string strSQL, ref DataView dvPageult)
+		public override string Query(string strSQL, ref DataView dvResult)
 		{
 			if(_SQLConnection.State == ConnectionState.Closed && Open() != "") return _strError;
 
@@ -212,7 +212,7 @@ namespace Zentenor.ExLib.Database
 			try
 			{
 				objSQLDataAdapter.Fill(objDataSet);
-				dvPageult = new DataView(objDataSet.Tables[0]);
+				dvResult = new DataView(objDataSet.Tables[0]);
 			}
 			catch(InvalidOperationException ex) { return _strError = ex.Message; }
 			catch(SqlException ex)
