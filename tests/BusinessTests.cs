@@ -109,8 +109,8 @@ public class BusinessTests : IDisposable
 		_Factory.Create_Sys_CSysUser().Insert("1001", "张三", "2020-01-01", "男", "1990-05-06", "", "", "", "", "");
 		_Factory.Create_Sys_CSysRole().Insert("1", "管理员");
 		_Factory.Create_Sys_CSysRoleUser().Insert("1001", "1");
-		_Factory.Create_Sys_CSysPageource().Insert("10", "用户管理", "user.aspx", "0", "");
-		_Factory.Create_Sys_CSysPageource().Insert("11", "参数管理", "parm.aspx", "0", "");
+		_Factory.Create_Sys_CSysResource().Insert("10", "用户管理", "user.aspx", "0", "");
+		_Factory.Create_Sys_CSysResource().Insert("11", "参数管理", "parm.aspx", "0", "");
 		Grant("10", "1", "1", "0", "1");
 
 		CSysUser users = _Factory.Create_Sys_CSysUser();
@@ -220,7 +220,7 @@ public class BusinessTests : IDisposable
 	[Fact]
 	public void PagesAreAddedLookedUpChangedAndDeleted()
 	{
-		CSysPageource pages = _Factory.Create_Sys_CSysPageource();
+		CSysResource pages = _Factory.Create_Sys_CSysResource();
 		Assert.Equal("", pages.Insert("1", "系统管理", "", "0", ""));
 		Assert.Equal("", pages.Insert("10", "用户管理", "user.aspx", "1", ""));
 		Assert.Equal("资源已存在", pages.Insert("10", "用户管理", "user.aspx", "1", ""));
@@ -232,7 +232,7 @@ public class BusinessTests : IDisposable
 		Assert.Equal("", pages.getRecord("10", ref dv));
 		Assert.Equal("备注", exDataView.CellValue(ref dv, 0, "Remark"));
 		Assert.Equal("1", pages.getPageParent("10"));
-		Assert.Equal("", pages.getDownPageource("1", ref dv));
+		Assert.Equal("", pages.getDownResource("1", ref dv));
 		Assert.Equal("10", exDataView.CellValue(ref dv, 0, "Pageid"));
 		Assert.Equal("", pages.Delete("10"));
 		Assert.Equal("", pages.getNamebyID("10"));

@@ -57,7 +57,7 @@ class Program
 		Print("新增角色 1 管理员", Open(factory.Create_Sys_CSysRole()).Insert("1", "管理员"));
 		Print("新增用户 1001 张三", users.Insert("1001", "张三", DateTime.Today.ToString("yyyy-MM-dd"), "男", "1990-05-06", "", "", "", "", ""));
 		Print("用户 1001 加入角色 1", Open(factory.Create_Sys_CSysRoleUser()).Insert("1001", "1"));
-		Print("新增页面 10 用户管理", Open(factory.Create_Sys_CSysPageource()).Insert("10", "用户管理", "user.aspx", "0", ""));
+		Print("新增页面 10 用户管理", Open(factory.Create_Sys_CSysResource()).Insert("10", "用户管理", "user.aspx", "0", ""));
 		Print("角色 1 授权页面 10", Grant(users.getDatabase(), "10", "1"));
 		Console.WriteLine("登录 1001/1234: " + users.checkRecord("1001", "1234"));
 

@@ -71,9 +71,9 @@ namespace WebShop.Business.SysPubObject
         {
             return new CSysParm(this.CreateWebShopDBLink());
         }        
-        public CSysPageource Create_Sys_CSysPageource()
+        public CSysResource Create_Sys_CSysResource()
         {
-            return new CSysPageource(this.CreateWebShopDBLink());
+            return new CSysResource(this.CreateWebShopDBLink());
         }
 	}
 

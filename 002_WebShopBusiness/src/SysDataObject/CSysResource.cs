@@ -7,11 +7,11 @@ using Zentenor.ExLib.Data;
 namespace WebShop.Business.SysDataObject
 {	
 	/// <summary>
-	/// SysPageource 资源管理
+	/// SysResource 资源管理
 	/// </summary>
-	public class CSysPageource:exDataObject
+	public class CSysResource:exDataObject
 	{
-        public CSysPageource(exDatabase uoDatabase): base(uoDatabase)
+        public CSysResource(exDatabase uoDatabase): base(uoDatabase)
         {
             _strTableName = "TSysresource";
         }
@@ -140,7 +140,7 @@ namespace WebShop.Business.SysDataObject
         /// 根据资源ID获取下级资源
         /// </summary>
         /// <param name="strPageID">资源ID</param>
-        public string getDownPageource(string strPageID, ref DataView dvList)
+        public string getDownResource(string strPageID, ref DataView dvList)
         { 
             System.Collections.Hashtable htbPageIDInfo = new System.Collections.Hashtable();
             htbPageIDInfo["parent"] = ConvertString(strPageID);                        
