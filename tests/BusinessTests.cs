@@ -97,7 +97,7 @@ public class BusinessTests : IDisposable
 		Assert.Equal("张三丰", users.checkRecord("1001", "secret"));
 		Assert.Equal("", users.UpdatePassword(exDataView.CellValue(ref dv, 0, "id"), "changed"));
 		Assert.Equal("张三丰", users.checkRecord("1001", "changed"));
-		Assert.Equal("", users.PageetPassword("1001"));
+		Assert.Equal("", users.ResetPassword("1001"));
 		Assert.Equal("张三丰", users.checkRecord("1001", "1234"));
 		Assert.Equal("", users.Delete("1001"));
 		Assert.Equal("", users.getNamebyID("1001"));

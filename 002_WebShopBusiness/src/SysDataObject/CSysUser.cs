@@ -197,7 +197,7 @@ namespace WebShop.Business.SysDataObject
         /// 将用户口令字修改为1234
         /// </summary>
         /// <param name="userID">用户ID标识</param>
-        public string PageetPassword(string userID)
+        public string ResetPassword(string userID)
         {
             System.Collections.Hashtable htbWhere = new System.Collections.Hashtable();
             htbWhere["userid"] = ConvertInteger(userID);
