@@ -8,7 +8,7 @@ create table TSysUser (
 	HasOff char(1),
 	sex varchar2(10),
 	birthday date,
-	addPages varchar2(200),
+	address varchar2(200),
 	phone varchar2(30),
 	mobil varchar2(30),
 	email varchar2(100),

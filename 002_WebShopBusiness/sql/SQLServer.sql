@@ -8,7 +8,7 @@ create table TSysUser (
 	HasOff char(1),
 	sex varchar(10),
 	birthday datetime,
-	addPages varchar(200),
+	address varchar(200),
 	phone varchar(30),
 	mobil varchar(30),
 	email varchar(100),

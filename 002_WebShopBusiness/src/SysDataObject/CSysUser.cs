@@ -106,7 +106,7 @@ namespace WebShop.Business.SysDataObject
         /// </summary>
         /// <returns>返回空值表示正确，返回其它内容表示错误</returns>
         public string Insert(string strUserid, string strName,string strEnterdate,
-            string strsex,string strbirthday,string strphone,string straddPages,
+            string strsex,string strbirthday,string strphone,string straddress,
             string strmobil,string stremail,string strremark)
         {
             string strUserNameCheck = this.getNamebyID(strUserid);
@@ -123,7 +123,7 @@ namespace WebShop.Business.SysDataObject
 
             htbList["sex"] = ConvertString(strsex);
             htbList["birthday"]= ConvertDate(strbirthday);
-            htbList["addPages"] = ConvertString(straddPages);
+            htbList["address"] = ConvertString(straddress);
             
             htbList["phone"]= ConvertString(strphone);
             htbList["mobil"] = ConvertString(strmobil);
@@ -141,14 +141,14 @@ namespace WebShop.Business.SysDataObject
         /// <param name="strsex">性别</param>
         /// <param name="strbirthday">生日</param>
         /// <param name="strphone">家庭电话</param>
-        /// <param name="straddPages">家庭地址</param>
+        /// <param name="straddress">家庭地址</param>
         /// <param name="strmobil">手机号码</param>
         /// <param name="stremail">电子邮箱</param>
         /// <param name="strremark">备注</param>
         /// <param name="strHasOff">是否离职</param>
         /// <param name="strpassword">口令字</param>
         public string Update(string strUserid, string strName, string strEnterdate,
-            string strsex,string strbirthday,string strphone,string straddPages,
+            string strsex,string strbirthday,string strphone,string straddress,
             string strmobil,string stremail,string strremark,string strpassword,
             string strHasOff)
         {
@@ -168,7 +168,7 @@ namespace WebShop.Business.SysDataObject
             
             htbList["sex"]= ConvertString(strsex);
             htbList["birthday"] = ConvertDate(strbirthday);
-            htbList["addPages"]= ConvertString(straddPages);
+            htbList["address"]= ConvertString(straddress);
             
             htbList["phone"] = ConvertString(strphone);
             htbList["mobil"]= ConvertString(strmobil);
