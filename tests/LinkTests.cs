@@ -18,7 +18,7 @@ public class TableObject : exDataObject
 	public string Select(ref DataView dv, Hashtable select, Hashtable where) { return exSelect(ref dv, ref select, ref where); }
 }
 
-// the jobs that both links do alike; each link's own class below runs them
+// what both links do alike; each link's own class below runs them
 public abstract class LinkTests : IDisposable
 {
 	protected string _strFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
