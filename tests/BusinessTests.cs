@@ -8,7 +8,7 @@ using Zentenor.ExLib.Database;
 using WebShop.Business.SysDataObject;
 using WebShop.Business.SysPubObject;
 
-// 002's data objects as a caller uses them: DataObjectFactory.SetConfig, then Create_Sys_*
+// WebShopBusiness's data objects as a caller uses them: DataObjectFactory.SetConfig, then Create_Sys_*
 public class BusinessTests : IDisposable
 {
 	string _strFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");

@@ -8,7 +8,7 @@ using Xunit;
 using Zentenor.ExLib.Data;
 using Zentenor.ExLib.Database;
 
-// a table object over TItem, as 002's data objects are built on exDataObject
+// a table object over TItem, as WebShopBusiness's data objects are built on exDataObject
 public class TableObject : exDataObject
 {
 	public TableObject(exDatabase link) : base(link) { _strTableName = "TItem"; }

@@ -1,4 +1,4 @@
-// 002 的示例: 按参数设置 DataObjectFactory, 缺表时装入表结构, 然后运行几项业务并打印结果
+// WebShopBusiness 的示例: 按参数设置 DataObjectFactory, 缺表时装入表结构, 然后运行几项业务并打印结果
 // mono WebShopExample.exe SQLSERVER 127.0.0.1,14330 WebShop sa secret
 using System;
 using System.Data;

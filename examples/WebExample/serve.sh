@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Serves Default.aspx on http://127.0.0.1:PORT/ (PORT: first argument, 8080 by default) with nginx and
-# mono-fastcgi-server4 (FastCGI on PORT+1); DatePicker.js comes from 001_ZentenorExLib. Ctrl+C stops both.
+# mono-fastcgi-server4 (FastCGI on PORT+1); DatePicker.js comes from Zentenor.ExLib. Ctrl+C stops both.
 # Needs: apt-get install nginx mono-fastcgi-server4, and bin/ filled by: dotnet build ZentenorWebShop.slnx
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
@@ -17,7 +17,7 @@ http {
 	server {
 		listen 127.0.0.1:$port;
 		root $here;
-		location = /DatePicker.js { alias $here/../../001_ZentenorExLib/src/WebControl/DatePicker.js; }
+		location = /DatePicker.js { alias $here/../../Zentenor.ExLib/WebControl/DatePicker.js; }
 		location / {
 			index Default.aspx;
 			include /etc/nginx/fastcgi_params;
